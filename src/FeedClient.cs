@@ -81,7 +81,7 @@ namespace Nordetra.ServiceModel.Channels.Feed
                     {
                         Diag.Utility.Trace(
                             TraceEventType.Error, 
-                            Diag.TraceEventId.GeneralException, 
+                            (int)Diag.TraceIds.FeedClient, 
                             ex, 
                             null, 
                             "Exception from HttpWebRequest.GetResponse()"
@@ -92,7 +92,7 @@ namespace Nordetra.ServiceModel.Channels.Feed
                     {
                         Diag.Utility.Trace(
                             TraceEventType.Information,
-                            Diag.TraceEventId.GeneralException,
+                            (int)Diag.TraceIds.FeedClient,
                             null,
                             null,
                             "FeedClient: Handled exception thrown by HttpWebRequest.GetResponse() with HttpStatusCode.NotModified"
@@ -103,7 +103,7 @@ namespace Nordetra.ServiceModel.Channels.Feed
                 {
                     Diag.Utility.Trace(
 						TraceEventType.Error, 
-						Diag.TraceEventId.GeneralException, 
+						(int)Diag.TraceIds.FeedClient, 
 						ex, 
 						null, 
 						"Exception from HttpWebRequest.GetResponse()"
