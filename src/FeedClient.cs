@@ -113,7 +113,9 @@ namespace Nordetra.ServiceModel.Channels.Feed
             }
 
             // Only a 200 reply is parsed. On 304 the result keeps its defaults, so the caller gets
-            // no items and no new Etag.
+            // no items and no new Etag. The response is closed either way, so its connection is
+            // free for the next request.
+            using (response)
             if (response.StatusCode == HttpStatusCode.OK)
             {
                 // This is saved so the next call can send it back as If-None-Match.
