@@ -1,0 +1,101 @@
+using System;
+using System.Collections.Concurrent;
+using System.Linq;
+using System.ServiceModel;
+using System.ServiceModel.Channels;
+using System.Xml.Linq;
+using Nordetra.ServiceModel.Channels.Feed;
+using Xunit;
+
+[ServiceContract]
+public interface IFeedService
+{
+    [OperationContract(IsOneWay = true, Action = FeedAction.Receive)]
+    void Receive(Message message);
+}
+
+[ServiceBehavior(InstanceContextMode = InstanceContextMode.Single)]
+public class FeedService : IFeedService
+{
+    public readonly BlockingCollection<XElement> Entries = new BlockingCollection<XElement>();
+
+    public void Receive(Message message)
+    {
+        Entries.Add(XElement.Load(message.GetReaderAtBodyContents()));
+    }
+}
+
+public class FeedReceiverTests
+{
+    internal static ServiceHost Host(FeedService service, string url, params System.ServiceModel.Description.IEndpointBehavior[] behaviors)
+    {
+        var host = new ServiceHost(service);
+        var binding = new CustomBinding(new FeedTransportBindingElement { PollingInterval = TimeSpan.FromMilliseconds(200) });
+        var endpoint = host.AddServiceEndpoint(typeof(IFeedService), binding, url);
+        foreach (var behavior in behaviors)
+        {
+            endpoint.Behaviors.Add(behavior);
+        }
+        host.Open();
+        return host;
+    }
+
+    internal static XElement Next(FeedService service)
+    {
+        XElement entry;
+        Assert.True(service.Entries.TryTake(out entry, TimeSpan.FromSeconds(20)), "no entry arrived");
+        return entry;
+    }
+
+    internal static void WaitFor(FeedServer server, string request)
+    {
+        string seen;
+        do
+        {
+            Assert.True(server.Requests.TryTake(out seen, TimeSpan.FromSeconds(20)), "no request " + request);
+        }
+        while (seen != request);
+    }
+
+    [Fact]
+    public void Host_ReceivesEachNewEntryOnce_OldestFirst()
+    {
+        using (var server = new FeedServer())
+        {
+            server.Add("a1", "First");
+            server.Add("a2", "Second");
+            server.FailNext = 1;
+            var service = new FeedService();
+            var host = Host(service, server.Url);
+            try
+            {
+                // The first poll fails with 500; polling goes on and the next one delivers.
+                WaitFor(server, " 500");
+                var first = Next(service);
+                Assert.Equal("Test feed", (string)first.Element("FeedTitle"));
+                Assert.Equal(server.Url, (string)first.Element("FeedPrimaryLink"));
+                Assert.Equal("a1", (string)first.Element("Id"));
+                Assert.Equal("First", (string)first.Element("Title"));
+                Assert.Equal("2002-09-07T09:42:31Z", (string)first.Element("PublishDate"));
+                Assert.Equal("a1@127.0.0.1", (string)first.Element("Authors").Element("Item").Element("Email"));
+                Assert.Equal("http://127.0.0.1/a1", (string)first.Element("PrimaryLink"));
+                Assert.Equal("http://127.0.0.1/a1", (string)first.Element("Links").Element("Item").Element("Uri"));
+                Assert.Equal("About First", (string)first.Element("Content"));
+                Assert.Equal("a2", (string)Next(service).Element("Id"));
+
+                // The stored ETag goes out, the server answers 304, and nothing arrives.
+                WaitFor(server, "\"v2\" 304");
+                Assert.Empty(service.Entries);
+
+                server.Add("a3", "Third");
+                Assert.Equal("a3", (string)Next(service).Element("Id"));
+                WaitFor(server, "\"v3\" 304");
+                Assert.Empty(service.Entries);
+            }
+            finally
+            {
+                host.Close();
+            }
+        }
+    }
+}
