@@ -14,7 +14,8 @@ namespace FeedWatch
     }
 
     /// <summary>
-    /// Hosts a service on the feed binding at the feed's URL and prints each entry it receives.
+    /// Hosts a service on the feed binding at the feed's URL and prints each entry it receives;
+    /// with --query, prints the entries that a query of the feed returns.
     /// </summary>
     public class Program : IFeedWatch
     {
@@ -30,9 +31,19 @@ namespace FeedWatch
 
         static int Main(string[] args)
         {
+            if (args.Length == 2 && args[0] == "--query")
+            {
+                var client = new FeedEntityServiceClient(args[1]);
+                foreach (XElement entry in client.Query("entry", ""))
+                {
+                    print(entry);
+                }
+                client.Close();
+                return 0;
+            }
             if (args.Length != 1)
             {
-                Console.Error.WriteLine("usage: FeedWatch.exe FEED-URL");
+                Console.Error.WriteLine("usage: FeedWatch.exe [--query] FEED-URL");
                 return 2;
             }
             var host = new ServiceHost(typeof(Program));
