@@ -1,9 +1,12 @@
 using System;
 using System.Collections.Concurrent;
+using System.IO;
 using System.Linq;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.Xml.Linq;
+using Nordetra.ServiceModel;
+using Nordetra.ServiceModel.Behaviors;
 using Nordetra.ServiceModel.Channels.Feed;
 using Xunit;
 
@@ -96,6 +99,38 @@ public class FeedReceiverTests
             {
                 host.Close();
             }
+        }
+    }
+
+    [Fact]
+    public void Host_WithPersistence_ResumesAfterTheLastEntry()
+    {
+        var stateFile = Path.GetTempFileName();
+        File.Delete(stateFile);
+        try
+        {
+            using (var server = new FeedServer())
+            {
+                server.Add("r1", "First");
+                server.Add("r2", "Second");
+                var service = new FeedService();
+                var host = Host(service, server.Url, new PersistenceProviderBehavior(new ChannelPersistenceProvider(stateFile)));
+                Assert.Equal("r1", (string)Next(service).Element("Id"));
+                Assert.Equal("r2", (string)Next(service).Element("Id"));
+                host.Close();
+
+                server.Add("r3", "Third");
+                service = new FeedService();
+                host = Host(service, server.Url, new PersistenceProviderBehavior(new ChannelPersistenceProvider(stateFile)));
+                Assert.Equal("r3", (string)Next(service).Element("Id"));
+                WaitFor(server, "\"v3\" 304");
+                Assert.Empty(service.Entries);
+                host.Close();
+            }
+        }
+        finally
+        {
+            File.Delete(stateFile);
         }
     }
 }
