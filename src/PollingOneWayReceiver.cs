@@ -14,7 +14,7 @@ namespace Nordetra.ServiceModel
     /// </summary>
     public abstract class PollingOneWayReceiver : ChannelBase, IInputChannel
     {
-        private static readonly DiagnosticUtility Trace = new DiagnosticUtility(
+        private static readonly DiagnosticUtility Tracer = new DiagnosticUtility(
             new TraceSource("Nordetra.ServiceModel", SourceLevels.Error));
 
         // Holds one message: a second Dispatch waits until a receive has taken the first.
@@ -51,7 +51,7 @@ namespace Nordetra.ServiceModel
                 }
                 catch (Exception e)
                 {
-                    Trace.Trace(TraceEventType.Error, 0, e, null, "PollingOneWayReceiver: the poll threw an exception.");
+                    Tracer.Trace(TraceEventType.Error, 0, e, null, "PollingOneWayReceiver: the poll threw an exception.");
                 }
             }
             while (!_closing.Token.WaitHandle.WaitOne(Interval));
