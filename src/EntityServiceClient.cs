@@ -20,7 +20,7 @@ namespace Nordetra.ServiceModel
             : base(binding, address)
         {
             ClientCredentials.Windows.ClientCredential = credential;
-#pragma warning disable 618 // obsolete on .NET, still read by the transports that take Windows credentials
+#pragma warning disable 618 // AllowNtlm is marked obsolete; the caller's bool is kept there all the same
             ClientCredentials.Windows.AllowNtlm = allowNtlm;
 #pragma warning restore 618
         }
