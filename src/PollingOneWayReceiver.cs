@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.Threading;
-using Nordetra.Diagnostics;
+using Nordetra.ServiceModel.Channels.Feed;
 
 namespace Nordetra.ServiceModel
 {
@@ -14,9 +14,6 @@ namespace Nordetra.ServiceModel
     /// </summary>
     public abstract class PollingOneWayReceiver : ChannelBase, IInputChannel
     {
-        private static readonly DiagnosticUtility Tracer = new DiagnosticUtility(
-            new TraceSource("Nordetra.ServiceModel", SourceLevels.Error));
-
         // Holds one message: a second Dispatch waits until a receive has taken the first.
         private readonly BlockingCollection<Message> _messages = new BlockingCollection<Message>(1);
         private readonly CancellationTokenSource _closing = new CancellationTokenSource();
@@ -51,7 +48,7 @@ namespace Nordetra.ServiceModel
                 }
                 catch (Exception e)
                 {
-                    Tracer.Trace(TraceEventType.Error, 0, e, null, "PollingOneWayReceiver: the poll threw an exception.");
+                    Diag.Utility.Trace(TraceEventType.Error, 0, e, null, "PollingOneWayReceiver: the poll threw an exception.");
                 }
             }
             while (!_closing.Token.WaitHandle.WaitOne(Interval));
