@@ -90,6 +90,7 @@ public class FeedReceiverTests
                 WaitFor(server, "\"v2\" 304");
                 Assert.Empty(service.Entries);
 
+                // Polling goes on past the two connections allowed per host, as each response is closed.
                 server.Add("a3", "Third");
                 Assert.Equal("a3", (string)Next(service).Element("Id"));
                 WaitFor(server, "\"v3\" 304");

@@ -9,7 +9,8 @@ using System.Threading.Tasks;
 /// <summary>
 /// Serves one RSS feed on 127.0.0.1 for the tests. Entries can be added while it runs; it answers
 /// its current ETag with 304, fails while FailNext is above zero, and with a user set it asks for
-/// basic authentication. What each request carried and got is kept in Requests.
+/// basic authentication. Like a file server, it sends the feed with its length and a closing newline,
+/// which the client doesn't read. What each request carried and got is kept in Requests.
 /// </summary>
 class FeedServer : IDisposable
 {
@@ -88,7 +89,8 @@ class FeedServer : IDisposable
         }
         if (status != 304)
         {
-            var bytes = Encoding.UTF8.GetBytes(body);
+            var bytes = Encoding.UTF8.GetBytes(body + "\n");
+            context.Response.ContentLength64 = bytes.Length;
             context.Response.OutputStream.Write(bytes, 0, bytes.Length);
         }
         context.Response.Close();
