@@ -129,7 +129,7 @@ namespace Nordetra.ServiceModel.Channels.Feed
                     // Items are reversed so the loop works oldest first, assuming the feed lists
                     // newest first. For example, with the feed order C, B, A and LastId "B", the
                     // reversed array is A, B, C, lastItemIndex is 1 and only C is returned.
-                    var items = feed.Items.Reverse().ToArray();
+                    var items = (feed.Items ?? Enumerable.Empty<SyndicationItem>()).Reverse().ToArray();
                     int lastItemIndex = -1;
                     for (int i = 0; i < items.Length; ++i)
                     {

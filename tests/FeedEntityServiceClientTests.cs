@@ -15,9 +15,12 @@ public class FeedEntityServiceClientTests
     {
         using (var server = new FeedServer())
         {
+            var client = new FeedEntityServiceClient(server.Url);
+            // A feed with no entries yet has no Items, and gives none.
+            Assert.Empty(client.Query("entry", "").Cast<XElement>());
+
             server.Add("q1", "First");
             server.Add("q2", "Second");
-            var client = new FeedEntityServiceClient(server.Url);
 
             var entries = client.Query("entry", "").Cast<XElement>().ToList();
             Assert.Equal(new[] { "q1", "q2" }, entries.Select(e => (string)e.Element("Id")));
