@@ -93,8 +93,7 @@ namespace Nordetra.ServiceModel.Channels.Feed
         /// </summary>
         private Exception getUnsupportedException(string operation)
         {
-            var fe = new FaultException(string.Format("FeedRequestSender: The {0} operation is not supported",operation));
-            return fe;
+            return new FaultException(string.Format("FeedRequestSender: The {0} operation is not supported",operation));
         }
         
         protected override bool OnUpdate(object item)
