@@ -31,10 +31,10 @@ namespace Nordetra.ServiceModel.Channels.Feed
             set
             {
                 _bindingParameters = value;
-                var tpv = _bindingParameters.Find<PersistenceProviderBehavior>();
-                if (tpv != null)
+                var persistenceBehavior = _bindingParameters.Find<PersistenceProviderBehavior>();
+                if (persistenceBehavior != null)
                 {
-                    persistenceProvider = tpv.PersistenceProvider;
+                    persistenceProvider = persistenceBehavior.PersistenceProvider;
                     // Loads the last id and etag saved earlier, so polling resumes after the last
                     // dispatched entry.
                     state = new FeedState(persistenceProvider);

@@ -38,10 +38,10 @@ namespace Nordetra.ServiceModel.Channels.Feed
             set
             {
                 _bindingParameters = value;
-                var tpv = _bindingParameters.Find<PersistenceProviderBehavior>();
-                if (tpv != null)
+                var persistenceBehavior = _bindingParameters.Find<PersistenceProviderBehavior>();
+                if (persistenceBehavior != null)
                 {
-                    persistenceProvider = tpv.PersistenceProvider;
+                    persistenceProvider = persistenceBehavior.PersistenceProvider;
                     state = new FeedState(persistenceProvider);
                 }
             }
@@ -61,10 +61,10 @@ namespace Nordetra.ServiceModel.Channels.Feed
         protected override IEnumerable OnQuery(string entityType, QueryStringParser query)
         {
             var result = FeedClient.GetFeedItems(RemoteAddress.Uri.ToString(), state, Credentials);
-            var temp = new ArrayList();
+            var entries = new ArrayList();
             foreach (var item in result.Items)
             {
-                temp.Add(FeedClient.GetDynamicFromSyndicationItem(item, result.Feed));
+                entries.Add(FeedClient.GetDynamicFromSyndicationItem(item, result.Feed));
                 state.LastId = item.Id;
             }
             // State is saved only when something came back; an empty result leaves the old etag
@@ -74,7 +74,7 @@ namespace Nordetra.ServiceModel.Channels.Feed
                 state.LastEtag = result.Etag;
                 state.Save();
             }
-            return temp;
+            return entries;
         }
         
         protected override XmlSchema GetSchema()

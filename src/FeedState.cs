@@ -32,11 +32,11 @@ namespace Nordetra.ServiceModel.Channels.Feed
         public FeedState(ChannelPersistenceProvider pp)
         {
             persistenceProvider = pp;
-            var temp = (FeedState)persistenceProvider.RetrieveState();
-            if (temp != null)
+            var saved = (FeedState)persistenceProvider.RetrieveState();
+            if (saved != null)
             {
-                this.LastEtag = temp.LastEtag;
-                this.LastId = temp.LastId;
+                this.LastEtag = saved.LastEtag;
+                this.LastId = saved.LastId;
             }
         }
 
